@@ -1,0 +1,20 @@
+namespace Obberix.RealmApi.Skills;
+
+/// <summary>
+/// Skill trees that can carry a custom tab; SkillTree methods reject undefined values.
+/// </summary>
+public enum SkillTree {
+    Chaos,
+    Cold,
+    Custom,
+    Fire,
+    Innate,
+    Light,
+    Lightning,
+    Monk,
+    Nature,
+    Ranger,
+    Shadow,
+    Thief,
+    Warrior,
+}
