@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using HarmonyLib;
+using Obberix.RealmApi.Hooks;
 
 namespace Obberix.RealmApi
 {
@@ -56,9 +57,9 @@ namespace Obberix.RealmApi
         /// </summary>
         static void Notify(MethodBase method,object instance,object[] args,object result){var a=active;if(a!=null&&a.installed.TryGetValue(method,out var id))RealmHooks.Emit(id,instance,args,result,a.report);}
         public void Dispose(){
-            // UnpatchSelf removes only patches under this owner's Harmony id. The disposed flag
+            // UnpatchAll with this owner's Harmony id removes only its patches. The disposed flag
             // makes repeated calls do nothing.
-            if(disposed)return;harmony.UnpatchSelf();disposed=true;installed.Clear();
+            if(disposed)return;harmony.UnpatchAll(harmony.Id);disposed=true;installed.Clear();
             if(ReferenceEquals(active,this))active=null;
         }
     }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 
-namespace Obberix.RealmApi
+namespace Obberix.RealmApi.Hooks
 {
     /// <summary>Identidade de um alvo de hook no Assembly exato do Realm.</summary>
     public sealed class HookDescriptor

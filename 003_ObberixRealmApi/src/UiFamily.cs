@@ -251,10 +251,10 @@ namespace Obberix.RealmApi
             UiOperations.Reset();
         }
 
-        internal static void Require(string familyType, bool mutates)
+        internal static void Require(string familyType, bool mutates = false, bool main = true)
         {
-            // IsBound is read without the lock. Then the mutation flag and the thread are checked,
-            // in that order.
+            // IsBound is read without the lock. Then the mutation flag and, when main is true, the
+            // thread are checked, in that order.
             if (!IsBound)
                 throw new InvalidOperationException("Familia " + familyType +
                     " exige UiFamily.Bind(assembly, hosts) antes de qualquer chamada");
@@ -262,8 +262,8 @@ namespace Obberix.RealmApi
                 throw new InvalidOperationException("Familia " + familyType +
                     " muta UI: o vinculo precisa de allowMutation:true");
             // The thread ID is compared with the binding thread, so calls from any other thread
-            // fail even when bound.
-            if (threadId != System.Threading.Thread.CurrentThread.ManagedThreadId)
+            // fail even when bound, unless main is false.
+            if (main && threadId != System.Threading.Thread.CurrentThread.ManagedThreadId)
                 throw new InvalidOperationException(
                     $"Familia {familyType} so pode ser usada no thread do vinculo (main thread do Unity); vinculada em {threadId}");
         }
