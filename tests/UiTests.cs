@@ -66,8 +66,12 @@ public class UiTests
         Exception refused = null;
         var other = new Thread(() =>
         {
-            found = UIFactory.FindChild(scene.Gui.transform, "Filho");
-            try { UIFactory.SetText(child, "x"); } catch (Exception e) { refused = e; }
+            try
+            {
+                found = UIFactory.FindChild(scene.Gui.transform, "Filho");
+                UIFactory.SetText(child, "x");
+            }
+            catch (Exception e) { refused = e; }
         });
         other.Start();
         other.Join();
