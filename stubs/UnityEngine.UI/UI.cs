@@ -10,9 +10,9 @@ namespace UnityEngine.UI
         public UnityEvent onClick { get; private set; } = new UnityEvent();
 
         // As in the engine, listeners added at run time are not copied to a clone.
-        protected override Component CopyTo(GameObject owner)
+        protected override Component Copy()
         {
-            var copy = (Button)base.CopyTo(owner);
+            var copy = (Button)base.Copy();
             copy.onClick = new UnityEvent();
             return copy;
         }

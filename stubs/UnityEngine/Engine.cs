@@ -92,7 +92,7 @@ namespace UnityEngine
         internal GameObject Copy(Transform parent, string copyName)
         {
             var copy = new GameObject(copyName, activeSelf);
-            foreach (var component in components) copy.Attach(component.CopyTo(copy));
+            foreach (var component in components) copy.Attach(component.Copy());
             copy.transform.parent = parent;
             foreach (var child in transform.children) child.gameObject.Copy(copy.transform, child.gameObject.name);
             return copy;
@@ -104,13 +104,9 @@ namespace UnityEngine
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
 
-        // Each copy keeps its own values, as when the engine instantiates a component.
-        protected internal virtual Component CopyTo(GameObject owner)
-        {
-            var copy = (Component)MemberwiseClone();
-            copy.gameObject = owner;
-            return copy;
-        }
+        // Each copy keeps its own values, as when the engine instantiates a component; the copy's
+        // GameObject attaches it.
+        protected internal virtual Component Copy() => (Component)MemberwiseClone();
     }
 
     public class Behaviour : Component
@@ -145,9 +141,9 @@ namespace UnityEngine
             return current;
         }
 
-        protected internal override Component CopyTo(GameObject owner)
+        protected internal override Component Copy()
         {
-            var copy = (Transform)base.CopyTo(owner);
+            var copy = (Transform)base.Copy();
             copy.parentTransform = null;
             copy.children = new List<Transform>();
             return copy;
