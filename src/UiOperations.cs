@@ -57,7 +57,7 @@ internal static class UiOperations {
 
     internal static object FactoryHost() {
         // Passes false where the mutating calls below pass true.
-        UiFamily.Require("Obberix.RealmApi.UI.UIFactory", false);
+        UiFamily.Require(UiRequirements.FamilyFactory, false);
         return UiFamily.Host("ui.factory.host");
     }
 
@@ -75,7 +75,7 @@ internal static class UiOperations {
     /// unchanged.
     /// </summary>
     internal static object ActionBarAdd(string id, object icon, Action onClick) {
-        UiFamily.Require("Obberix.RealmApi.UI.ActionBarUI", true);
+        UiFamily.Require(UiRequirements.FamilyActionBar, true);
         if (string.IsNullOrWhiteSpace(id)) throw new ArgumentException("Id do botao vazio", nameof(id));
         if (actionBarButtons.ContainsKey(id)) throw new ArgumentException("Botao ja registrado: " + id, nameof(id));
 
@@ -91,7 +91,7 @@ internal static class UiOperations {
     }
 
     internal static object ActionBarRemove(string id) {
-        UiFamily.Require("Obberix.RealmApi.UI.ActionBarUI", true);
+        UiFamily.Require(UiRequirements.FamilyActionBar, true);
         if (string.IsNullOrWhiteSpace(id)) throw new ArgumentException("Id do botao vazio", nameof(id));
         // The skillbar is looked up before removal, so an unavailable bar leaves the button
         // registered.
@@ -102,7 +102,7 @@ internal static class UiOperations {
     }
 
     internal static object ActionBarUpdateIcon(string id, object icon) {
-        UiFamily.Require("Obberix.RealmApi.UI.ActionBarUI", true);
+        UiFamily.Require(UiRequirements.FamilyActionBar, true);
         if (string.IsNullOrWhiteSpace(id)) throw new ArgumentException("Id do botao vazio", nameof(id));
         var skillbar = ActiveSkillbar();
         if (!actionBarButtons.TryGetValue(id, out var entry)) throw new InvalidOperationException("Botao nao registrado: " + id);
@@ -114,7 +114,7 @@ internal static class UiOperations {
     }
 
     internal static object SkillTreeAdd(string name, SkillTree tree) {
-        UiFamily.Require("Obberix.RealmApi.UI.SkillTreeUI", true);
+        UiFamily.Require(UiRequirements.FamilySkillTree, true);
         if (string.IsNullOrWhiteSpace(name)) throw new ArgumentException("Nome da aba vazio", nameof(name));
         // Rejects casts of undefined numbers to SkillTree, such as (SkillTree)99.
         if (!Enum.IsDefined(typeof(SkillTree), tree)) throw new ArgumentOutOfRangeException(nameof(tree), tree, "Arvore fora do contrato");
@@ -132,7 +132,7 @@ internal static class UiOperations {
     }
 
     internal static object SkillTreeRemove(SkillTree tree) {
-        UiFamily.Require("Obberix.RealmApi.UI.SkillTreeUI", true);
+        UiFamily.Require(UiRequirements.FamilySkillTree, true);
         if (!Enum.IsDefined(typeof(SkillTree), tree)) throw new ArgumentOutOfRangeException(nameof(tree), tree, "Arvore fora do contrato");
         var host = UiFamily.Host("ui.skill-tree.host");
         // Removing a tree with no tab throws instead of silently succeeding.
@@ -143,13 +143,13 @@ internal static class UiOperations {
 
     internal static bool SkillTreeHas(SkillTree tree) {
         // Read-only query that never changes the registry.
-        UiFamily.Require("Obberix.RealmApi.UI.SkillTreeUI", false);
+        UiFamily.Require(UiRequirements.FamilySkillTree, false);
         if (!Enum.IsDefined(typeof(SkillTree), tree)) throw new ArgumentOutOfRangeException(nameof(tree), tree, "Arvore fora do contrato");
         return skillTreeTabs.ContainsKey(tree);
     }
 
     internal static object MenuAdd(string name, object builder, Action onClick) {
-        UiFamily.Require("Obberix.RealmApi.UI.MenuUI", true);
+        UiFamily.Require(UiRequirements.FamilyMenu, true);
         if (string.IsNullOrWhiteSpace(name)) throw new ArgumentException("Nome da aba vazio", nameof(name));
         // Menu tab names are unique under ordinal comparison.
         if (menuTabs.ContainsKey(name)) throw new ArgumentException("Aba ja registrada: " + name, nameof(name));
@@ -162,7 +162,7 @@ internal static class UiOperations {
     }
 
     internal static object MenuRemove(string name) {
-        UiFamily.Require("Obberix.RealmApi.UI.MenuUI", true);
+        UiFamily.Require(UiRequirements.FamilyMenu, true);
         if (string.IsNullOrWhiteSpace(name)) throw new ArgumentException("Nome da aba vazio", nameof(name));
         var host = UiFamily.Host("ui.menu.host");
         if (!menuTabs.Remove(name)) throw new InvalidOperationException("Aba nao registrada: " + name);
@@ -178,7 +178,7 @@ internal static class UiOperations {
     }
 
     internal static object TooltipShow(string title, string subtitle, object icon) {
-        UiFamily.Require("Obberix.RealmApi.UI.TooltipHelper", true);
+        UiFamily.Require(UiRequirements.FamilyTooltip, true);
         if (string.IsNullOrWhiteSpace(title)) throw new ArgumentException("Titulo vazio", nameof(title));
         var host = TooltipHost();
         // A null subtitle is stored as an empty string; the icon is kept as given.
@@ -187,7 +187,7 @@ internal static class UiOperations {
     }
 
     internal static object TooltipHide() {
-        UiFamily.Require("Obberix.RealmApi.UI.TooltipHelper", true);
+        UiFamily.Require(UiRequirements.FamilyTooltip, true);
         var host = TooltipHost();
         // The native tooltip is hidden before the stored request is cleared.
         UiFamily.Read("ui.tooltip.hide", host);

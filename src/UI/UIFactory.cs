@@ -9,7 +9,7 @@ namespace Obberix.RealmApi.UI {
     /// main thread.
     /// </summary>
     public static class UIFactory {
-        const string Family = "Obberix.RealmApi.UI.UIFactory";
+        const string Family = UiRequirements.FamilyFactory;
 
         // (template, name?) instantiates under the template's own parent;
         // (template, parent, name?) overrides that parent.
