@@ -1,18 +1,18 @@
 using BepInEx;
 using BepInEx.Logging;
 using System;
-using System.Reflection;
 using System.Linq;
 using System.IO;
 using System.Security.Cryptography;
 using UnityEngine;
+using Obberix.RealmApi.Hooks;
 
 namespace Obberix.RealmApi {
     /// <summary>
     /// Hooks stay off unless Safety.EnableHooks is true and both the game version and the
     /// Assembly-CSharp SHA-256 match a known build.
     /// </summary>
-    [BepInPlugin("com.obberix.realmapi","RealmApi","0.1.1")]
+    [BepInPlugin(ApiIdentity.Guid,ApiIdentity.Name,"0.1.1")]
     [BepInProcess("Stolen Realm.exe")]
     public sealed class RealmApiPlugin : BaseUnityPlugin {
         static HookInstallation installation;
@@ -37,12 +37,12 @@ namespace Obberix.RealmApi {
                 }
                 // Installation happens only after the identity check passes; failures are reported
                 // through the log callback.
-                installation = HookInstallation.Install(asm, Obberix.RealmApi.Hooks.HookCatalog.All,
-                    "com.obberix.realmapi", t => log?.LogError(t));
+                installation = HookInstallation.Install(asm, HookCatalog.All,
+                    ApiIdentity.Guid, error => log?.LogError(error));
                 // Registered only after a successful install, so Shutdown never runs for an
                 // install that did not happen.
                 Application.quitting += Shutdown;
-                log.LogInfo("RealmApi 0.1.1: target 1.3.1 / build-inspecionado 25240684; hooks="
+                log.LogInfo("RealmApi 0.1.1: target "+ApiIdentity.GameVersion+" / build-inspecionado "+ApiIdentity.SteamBuildId+"; hooks="
                     +string.Join(",",installation.InstalledIds));
             } catch(Exception ex){ log.LogError("RealmApi: instalação recusada: "+ex); }
         }
