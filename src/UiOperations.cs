@@ -13,15 +13,15 @@ internal static class UiOperations {
 
     internal sealed class MenuEntry {
         internal readonly object Builder;
-        internal readonly Action OnClick;
-        internal MenuEntry(object builder, Action onClick) => (Builder, OnClick) = (builder, onClick);
+        internal readonly Action OnClose;
+        internal MenuEntry(object builder, Action onClose) => (Builder, OnClose) = (builder, onClose);
     }
 
     internal sealed class TooltipRequest {
         internal readonly string Title;
-        internal readonly string Subtitle;
+        internal readonly string Description;
         internal readonly object Icon;
-        internal TooltipRequest(string title, string subtitle, object icon) => (Title, Subtitle, Icon) = (title, subtitle, icon);
+        internal TooltipRequest(string title, string description, object icon) => (Title, Description, Icon) = (title, description, icon);
     }
 
     /// <summary>
@@ -148,14 +148,14 @@ internal static class UiOperations {
         return skillTreeTabs.ContainsKey(tree);
     }
 
-    internal static object MenuAdd(string name, object builder, Action onClick) {
+    internal static object MenuAdd(string name, object builder, Action onClose) {
         UiFamily.Require(UiRequirements.FamilyMenu, true);
         if (string.IsNullOrWhiteSpace(name)) throw new ArgumentException("Nome da aba vazio", nameof(name));
         // Menu tab names are unique under ordinal comparison.
         if (menuTabs.ContainsKey(name)) throw new ArgumentException("Aba ja registrada: " + name, nameof(name));
 
         var host = UiFamily.Host("ui.menu.host");
-        menuTabs.Add(name, new MenuEntry(builder, onClick));
+        menuTabs.Add(name, new MenuEntry(builder, onClose));
         // Unlike the other screens, no availability probe runs before the menu tab is stored.
         UiFamily.Read("ui.menu.instance", host);
         return host;
@@ -177,12 +177,12 @@ internal static class UiOperations {
             ?? throw new InvalidOperationException("Tooltip nativo indisponivel: GUIManager.tooltip e null");
     }
 
-    internal static object TooltipShow(string title, string subtitle, object icon) {
+    internal static object TooltipShow(string title, string description, object icon) {
         UiFamily.Require(UiRequirements.FamilyTooltip, true);
         if (string.IsNullOrWhiteSpace(title)) throw new ArgumentException("Titulo vazio", nameof(title));
         var host = TooltipHost();
-        // A null subtitle is stored as an empty string; the icon is kept as given.
-        tooltipRequest = new TooltipRequest(title, subtitle ?? string.Empty, icon);
+        // A null description is stored as an empty string; the icon is kept as given.
+        tooltipRequest = new TooltipRequest(title, description ?? string.Empty, icon);
         return host;
     }
 

@@ -1,7 +1,7 @@
 namespace Obberix.RealmApi.Skills;
 
 /// <summary>
-/// Skill trees that can carry a custom tab; SkillTree methods reject undefined values.
+/// Skill trees that can carry a custom tab; SkillTreeUI methods reject undefined values.
 /// </summary>
 public enum SkillTree {
     Chaos,

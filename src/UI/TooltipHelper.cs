@@ -5,11 +5,11 @@ namespace Obberix.RealmApi.UI {
     public static class TooltipHelper {
         public static void ShowTooltip(string title, string description, Sprite icon = null) {
             // The host comes back untyped and must be a Unity Component to be activated.
-            var tm = UiOperations.TooltipShow(title, description, icon) as Component;
+            var tooltip = UiOperations.TooltipShow(title, description, icon) as Component;
             // "is null" skips Unity's overloaded equality, so only a real null or a non-Component
             // result throws here.
-            if (tm is null) throw new InvalidOperationException("Hospedeiro do tooltip nao e um Component do Unity");
-            tm.gameObject.SetActive(true);
+            if (tooltip is null) throw new InvalidOperationException("Hospedeiro do tooltip nao e um Component do Unity");
+            tooltip.gameObject.SetActive(true);
         }
 
         public static void HideTooltip() => UiOperations.TooltipHide();
