@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 
 namespace Obberix.RealmApi
 {
@@ -6,7 +8,7 @@ namespace Obberix.RealmApi
     {
         public string HookId { get; }
         public object Instance { get; }
-        public System.Collections.Generic.IReadOnlyList<object> Arguments { get; }
+        public IReadOnlyList<object> Arguments { get; }
         public object Result { get; }
 
         internal HookNotification(string id, object instance, object[] arguments, object result)
@@ -22,8 +24,8 @@ namespace Obberix.RealmApi
     public sealed class Signal<T>
     {
         readonly object gate = new object();
-        readonly System.Collections.Generic.Dictionary<long, Action<T>> listeners =
-            new System.Collections.Generic.Dictionary<long, Action<T>>();
+        readonly Dictionary<long, Action<T>> listeners =
+            new Dictionary<long, Action<T>>();
         long next;
 
         public IDisposable Subscribe(Action<T> handler)
@@ -43,7 +45,7 @@ namespace Obberix.RealmApi
             // then subscribe or unsubscribe during publishing without deadlock or modifying the
             // collection mid-iteration. A handler removed mid-publish may still receive this
             // value.
-            lock (gate) current = System.Linq.Enumerable.ToArray(listeners.Values);
+            lock (gate) current = listeners.Values.ToArray();
             foreach (var handler in current)
             {
                 // A failing handler does not stop the remaining handlers. A failing reporter is

@@ -270,9 +270,8 @@ namespace Obberix.RealmApi
 
         internal static object Host(string requirementId)
         {
-            object host;
             // A host slot holding null counts as absent, the same as a missing entry.
-            if (!hosts.TryGetValue(requirementId, out host) || host == null)
+            if (!hosts.TryGetValue(requirementId, out var host) || host == null)
                 throw new InvalidOperationException("Hospedeiro ausente: " + requirementId +
                     " (nada foi assumido nem ignorado)");
             return host;
@@ -280,8 +279,7 @@ namespace Obberix.RealmApi
 
         internal static bool HasHost(string requirementId)
         {
-            object host;
-            return hosts.TryGetValue(requirementId, out host) && host != null;
+            return hosts.TryGetValue(requirementId, out var host) && host != null;
         }
 
         /// <summary>
@@ -290,8 +288,7 @@ namespace Obberix.RealmApi
         /// </summary>
         static MemberInfo Member(string requirementId)
         {
-            MemberInfo member;
-            if (!members.TryGetValue(requirementId, out member))
+            if (!members.TryGetValue(requirementId, out var member))
                 throw new InvalidOperationException("Requisito nao resolvido: " + requirementId);
             return member;
         }

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using Obberix.RealmApi.Hooks;
 
 namespace Obberix.RealmApi.UI {
     /// <summary>
